@@ -1,0 +1,6 @@
+namespace Torvilix.ErpLight.Client
+{
+    public partial class App
+    {
+    }
+}

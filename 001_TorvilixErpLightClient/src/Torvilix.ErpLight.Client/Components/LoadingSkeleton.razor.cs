@@ -1,0 +1,7 @@
+using MudBlazor;
+
+namespace Torvilix.ErpLight.Client.Components;
+
+public partial class LoadingSkeleton
+{
+}

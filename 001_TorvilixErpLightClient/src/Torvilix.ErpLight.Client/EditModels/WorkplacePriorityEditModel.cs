@@ -1,0 +1,30 @@
+using Torvilix.ErpLight.Client.EditModels.Base;
+using Torvilix.ErpLight.Dto;
+
+namespace Torvilix.ErpLight.Client.EditModels;
+
+public class WorkplacePriorityEditModel : EditModelBase<SkillResourceMapDto>
+{
+    private long Id { get; init; }
+    public long SkillId { get; init; }
+
+    public long ResourceId { get; init; }
+    public int Priority { get; set; }
+    
+    public string ResourceName { get; init; }
+    public string SkillName { get; init; }
+
+    public static WorkplacePriorityEditModel FromDto(SkillResourceMapDto worker) =>
+        new WorkplacePriorityEditModel()
+        {
+            Id = worker.Id,
+            SkillId = worker.SkillId,
+            ResourceId = worker.ResourceId,
+            Priority = worker.Priority,
+            ResourceName = worker.ResourceName,
+            SkillName = worker.SkillName
+        };
+
+    public override SkillResourceMapDto ToDto() =>
+        new(Id, SkillId, ResourceId, Priority, ResourceName, SkillName);
+}

@@ -1,0 +1,3 @@
+namespace Torvilix.ErpLight.Client.Services.Authentication;
+
+public record AuthenticatedUser(UserInfo UserInfo, TokenResponse Token);

@@ -1,0 +1,3 @@
+namespace Torvilix.ErpLight.Dto;
+
+public record ConfigEvaluationResultDto(string Severity, string Page, string Message);

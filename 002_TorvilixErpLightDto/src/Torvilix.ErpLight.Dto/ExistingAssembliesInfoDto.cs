@@ -1,0 +1,9 @@
+namespace Torvilix.ErpLight.Dto;
+
+public record ExistingAssembliesInfoDto(
+    AssemblyDto TempImport,
+    IReadOnlyCollection<AssemblyDto> SameSalesOrder,
+    IReadOnlyCollection<AssemblyDto> SameCustomer,
+    IReadOnlyCollection<AssemblyDto> SameProject,
+    IReadOnlyCollection<AssemblyDto> SamePart,
+    IReadOnlyCollection<AssemblyDto> SamePartAndRevision);

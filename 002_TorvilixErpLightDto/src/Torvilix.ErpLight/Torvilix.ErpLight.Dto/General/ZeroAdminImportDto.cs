@@ -1,0 +1,6 @@
+namespace Torvilix.ErpLight.Dto;
+
+public record ZeroAdminImportDto(
+  long ImportId,
+  DateTimeOffset Deadline,
+  bool Overwrite);

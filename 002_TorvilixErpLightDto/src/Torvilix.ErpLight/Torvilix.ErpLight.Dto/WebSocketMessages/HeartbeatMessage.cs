@@ -1,0 +1,3 @@
+namespace Torvilix.ErpLight.Dto.WebSockets;
+
+public record HeartbeatMessage : WebSocketMessage;

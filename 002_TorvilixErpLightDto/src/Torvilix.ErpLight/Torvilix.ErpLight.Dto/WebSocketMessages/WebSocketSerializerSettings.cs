@@ -1,0 +1,11 @@
+using Newtonsoft.Json;
+
+namespace Torvilix.ErpLight.Dto.WebSockets;
+
+public class WebSocketSerializerSettings : JsonSerializerSettings
+{
+  public WebSocketSerializerSettings()
+  {
+    TypeNameHandling = TypeNameHandling.Objects;
+  }
+}

@@ -1,0 +1,7 @@
+namespace Torvilix.Connectivity.Common
+{
+    public enum TorvilixApplications
+    {
+        SSGMonitor
+    }
+}

@@ -1,0 +1,10 @@
+namespace Torvilix.Connectivity.Common
+{
+    public enum TorvilixEnvironments
+    {
+        Dev,
+        Sta,
+        Prod,
+        LocalDev
+    }
+}
