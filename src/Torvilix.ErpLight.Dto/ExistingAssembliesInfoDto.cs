@@ -1,7 +1,7 @@
 namespace Torvilix.ErpLight.Dto;
 
 public record ExistingAssembliesInfoDto(
-    AssemblyDto TempImport,
+    IReadOnlyCollection<AssemblyDto> TempImport,
     IReadOnlyCollection<AssemblyDto> SameSalesOrder,
     IReadOnlyCollection<AssemblyDto> SameCustomer,
     IReadOnlyCollection<AssemblyDto> SameProject,

@@ -1,4 +1,3 @@
-using Torvilix.Connectivity.Common.Entities.Timing;
 
 namespace Torvilix.Connectivity.Common.Timing
 {

@@ -1,4 +1,5 @@
 using System;
+using Torvilix.ToolChain;
 using Torvilix.ToolChain.ValueObjects;
 
 namespace Torvilix.Connectivity.Common.Timing

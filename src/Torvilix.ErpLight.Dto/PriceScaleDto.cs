@@ -1,0 +1,3 @@
+namespace Torvilix.ErpLight.Dto;
+
+public record PriceScaleDto(long OrderId, int ScaleValue, double? ManufacturingCosts, double? SellingPrice);

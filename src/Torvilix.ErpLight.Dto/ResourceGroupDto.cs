@@ -1,0 +1,3 @@
+namespace Torvilix.ErpLight.Dto;
+
+public record ResourceGroupDto(long Id, string Name);

@@ -1,0 +1,3 @@
+namespace Torvilix.ErpLight.Dto;
+
+public record ResourceSkillMapDto(long SkillId, string SkillName, string ExtType, bool Default);
