@@ -5,8 +5,14 @@ namespace Torvilix.ErpLight.Client.Components.Authentication;
 [Route("/authentication/login")]
 public sealed class Login : AuthenticationComponent
 {
+    [SupplyParameterFromQuery]
+    public string? ReturnUrl { get; set; }
+
     protected override async Task OnInitializedAsync()
     {
         await AuthenticationService.StartLogIn();
+
+        if (ReturnUrl is not null && AuthenticationService.GetCurrentUser() is not null)
+            NavigationManager.NavigateTo(ReturnUrl);
     }
 }

@@ -1,13 +1,10 @@
 using Torvilix.ErpLight.Client.Components.Base;
-using Torvilix.ErpLight.Client.Components.CommonComponents;
 using Torvilix.ErpLight.Client.EditModels;
-using Torvilix.Common.Blazor.Utils;
 using Torvilix.ErpLight.Dto;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;
 using Torvilix.ErpLight.Client.Services;
 using Torvilix.Connectivity.Common.Timing;
-using Torvilix.ErpLight.Client.Models;
 using MudBlazor.Extensions;
 using MudExtensions;
 using MudExtensions.Utilities;

@@ -1,12 +1,10 @@
 using Torvilix.ErpLight.Dto;
 using Torvilix.ErpLight.Client.EditModels;
 using Torvilix.ErpLight.Client.Components.Base;
-using Torvilix.ErpLight.Client.Components.Tables;
 using Torvilix.Connectivity.Common;
 using Microsoft.AspNetCore.Components;
 using Torvilix.ErpLight.Client.Services;
 using MudBlazor;
-using Torvilix.ErpLight.Dto.Extensions;
 using Torvilix.ErpLight.Client.Services.Extensions;
 using Torvilix.Connectivity.Common.Timing;
 using Microsoft.Extensions.DependencyInjection;
@@ -370,7 +368,7 @@ public sealed partial class StepperVerkaufsauftrag : ErpLightComponent, IDisposa
                     Type: GetSalesOrderType(Status),
                     ExistsInCustomerErp: false,
                     PurchaseOrderNumber: _orderNumber,
-                    Description: null,
+                    Notes: null,
                     Deadline: _selectedDeadline!.Value.ToUtc().ToDateTimeOffset(null),
                     OrderDate: Status == OrderStatus.Auftrag ? _selectedOrderDate!.Value.ToUtc().ToDateTimeOffset(null) : null,
                     Status: "draft"

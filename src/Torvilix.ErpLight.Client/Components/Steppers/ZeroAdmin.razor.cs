@@ -5,7 +5,6 @@ using System.Linq.Expressions;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
-using Torvilix.Common.Blazor.Components.Wizard;
 using Torvilix.Connectivity.Common.Entities.SimpleUnion;
 using Torvilix.Connectivity.Common.Timing;
 using Torvilix.ErpLight.Dto;
@@ -126,14 +125,14 @@ public sealed class ZeroAdmin : ErpLightComponent, IDisposable
 	    if(_lastStep == newStepIndex)
 		    return;
 
-	    _ = BusyProvider.IsBusy();
+	    BusyProvider.IsBusy();
 	    
 	    if (newStepIndex == 1)
 		    await LoadComparisonInfo();
 	    _lastStep = newStepIndex;
 
 	    await _stepper.ActiveStepChanged.InvokeAsync();
-	   _ = BusyProvider.IsNotBusy();
+	   BusyProvider.IsNotBusy();
     }
 
     private async Task ExistingInfoStepChanged(StepStatus status)
@@ -199,7 +198,7 @@ public sealed class ZeroAdmin : ErpLightComponent, IDisposable
 
     private async Task ExecuteImport(bool overwrite)
     {
-	    _ = BusyProvider.IsBusy();
+	    BusyProvider.IsBusy();
 
 	    try
 	    {
@@ -229,7 +228,7 @@ public sealed class ZeroAdmin : ErpLightComponent, IDisposable
 	    }
 	    finally
 	    {
-		    _ = BusyProvider.IsNotBusy();    
+		    BusyProvider.IsNotBusy();    
 	    }
     }
 

@@ -1,15 +1,8 @@
 using Torvilix.Common.Blazor;
-using Torvilix.ErpLight.Client.Infrastructure;
 using Torvilix.ErpLight.Client.Services;
 using Torvilix.ErpLight.Dto;
-using Torvilix.ErpLight.Dto.Configuration;
-using Torvilix.ErpLight.Dto.Resource;
-using Torvilix.ErpLight.Dto.Skill;
-using Torvilix.ErpLight.Dto.Stock;
 using Torvilix.Connectivity.Common.Api;
 using Torvilix.Connectivity.Common.Reactive;
-using Torvilix.Connectivity.Common.Services;
-using Torvilix.Connectivity.Common.Translations;
 using MudBlazor;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.Extensions.Logging;

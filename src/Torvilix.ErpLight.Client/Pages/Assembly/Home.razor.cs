@@ -1,4 +1,3 @@
-using Torvilix.Common.Blazor.Components.Base;
 using Torvilix.Connectivity.Common;
 using Torvilix.Connectivity.Common.Reactive;
 using Torvilix.ErpLight.Client.Components.Base;

@@ -78,7 +78,7 @@ public class Import : ErpLightComponent
         }
         else if (_selectedStatus is OrderStatus.Offerte or OrderStatus.Auftrag)
         {
-            builder.OpenComponent<WSi>(8);
+            builder.OpenComponent<StepperVerkaufsauftrag>(8);
             builder.AddComponentParameter(9, "ImportId", ImportId);
             builder.AddComponentParameter(10, "Status", _selectedStatus.Value);
             builder.AddComponentParameter(11, "LocalizedStrings", _localizedStrings);

@@ -3,6 +3,7 @@ using Torvilix.ErpLight.Client.Components.Dialogs;
 using Torvilix.ErpLight.Client.EditModels;
 using Torvilix.ErpLight.Client.Services.Extensions;
 using Torvilix.ErpLight.Dto;
+using Torvilix.Connectivity.Common;
 using MudBlazor;
 
 namespace Torvilix.ErpLight.Client.Pages.Calendar;

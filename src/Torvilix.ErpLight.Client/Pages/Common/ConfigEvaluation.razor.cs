@@ -1,8 +1,5 @@
 using Torvilix.Connectivity.Common;
 using Torvilix.ErpLight.Client.Components.Base;
-using Torvilix.ErpLight.Client.Core.Containers;
-using Torvilix.ErpLight.Client.Framework;
-using Torvilix.ErpLight.Client.Framework.DataProvider;
 using Torvilix.ErpLight.Dto;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;

@@ -427,7 +427,7 @@ public sealed class ApiService
         return JsonConvert.DeserializeObject<ExistingAssembliesInfoDto>(responseString, _serializerSettings);
     }
 
-    internal async Task<(long? CreatedAssemblyId, List<ApiErrorMessage> ErrorMessages)> ExecuteImport(long importId, SalesOrderDto salesOrder, OrderStatus orderStatus, DateTimeOffset deadline, bool overwrite)
+    internal async Task<(long? assemblyId, List<ApiErrorMessage> messages)> ExecuteImport(long importId, SalesOrderDto salesOrder, OrderStatus orderStatus, DateTimeOffset deadline, bool overwrite)
     {
         var content = CreateStringContent(new ExecuteImportDto(importId, salesOrder, orderStatus.ToString(), deadline, overwrite));
 

@@ -6,7 +6,6 @@ using System.Reactive.Subjects;
 using System.Security.Claims;
 using Torvilix.Connectivity.Common.Reactive;
 using Torvilix.ErpLight.Client.Services.Configuration;
-using Torvilix.ErpLight.Dto.Models.Settings;
 using Blazored.LocalStorage;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;

@@ -1,3 +1,4 @@
+using System.Net.Http.Json;
 using Torvilix.ErpLight.Client.Services.Authentication;
 
 namespace Torvilix.ErpLight.Client.Services.Configuration;

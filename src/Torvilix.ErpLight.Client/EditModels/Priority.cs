@@ -1,0 +1,9 @@
+namespace Torvilix.ErpLight.Client.EditModels;
+
+public enum Priority
+{
+    Ignore,
+    Default,
+    High,
+    Highest
+}

@@ -1,0 +1,8 @@
+namespace Torvilix.ErpLight.Client.Services.Api;
+
+public enum ExportResult
+{
+    Succeeded,
+    None,
+    Failed
+}

@@ -1,0 +1,8 @@
+using Torvilix.ErpLight.Dto.WebSockets;
+
+namespace Torvilix.ErpLight.Client.Services.WebSockets;
+
+public interface IWebSocket
+{
+    IObservable<WebSocketMessage> MessageStream { get; }
+}
