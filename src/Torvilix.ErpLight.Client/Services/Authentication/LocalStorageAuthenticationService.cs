@@ -103,7 +103,7 @@ internal sealed class LocalStorageAuthenticationStateProvider(ILocalStorageServi
             uri,
             codeChallenge);
 
-        navigationManager.NavigateTo(loginUrl, forceLoad: false, replace: false);
+        navigationManager.NavigateTo(loginUrl, forceLoad: true, replace: false);
     }
 
     public async Task FinishLogIn()
@@ -225,7 +225,7 @@ internal sealed class LocalStorageAuthenticationStateProvider(ILocalStorageServi
         string redirectUrl = $"{navigationManager.BaseUri}authentication/logout-callback";
         string logoutUrl = AuthenticationHelper.BuildLogoutRequestUri(keyCloakSettings.BaseAddress, _user.Token.IdToken ?? string.Empty, redirectUrl);
 
-        navigationManager.NavigateTo(logoutUrl, forceLoad: false, replace: false);
+        navigationManager.NavigateTo(logoutUrl, forceLoad: true, replace: false);
     }
 
     public void FinishLogOut()
