@@ -64,6 +64,8 @@ public class TaskEditModelTests
         var first = task.AuxWorkers[0];
         task.OnRemoveAuxWorker(first);
         Assert.DoesNotContain(first, task.AuxWorkers);
+        task.OnAddAuxWorker();
+        Assert.Equal(task.AuxWorkers.Count, task.AuxWorkers.Select(a => a.Rank).Distinct().Count());
 
         task.OnSetActive(false);
         Assert.Empty(task.AuxWorkers);

@@ -170,7 +170,7 @@ public class TaskEditModel
 
   public void OnAddAuxWorker()
   {
-    var currentRank = AuxWorkers.Count + 1;
+    var currentRank = AuxWorkers.Select(x => x.Rank).DefaultIfEmpty(0).Max() + 1;
 
     AuxWorkers.Add(
       new AuxWorkerEditModel
@@ -248,8 +248,8 @@ public class TaskEditModel
       RunTime = taskDto.RunTime,
       MoveTime = taskDto.MoveTime,
       WaitTime = taskDto.WaitTime,
-      StartTimePlanned = taskDto.StartTimePlanned.TruncateToMilliseconds().DateTime,
-      EndTimePlanned = taskDto.EndTimePlanned.TruncateToMilliseconds().DateTime,
+      StartTimePlanned = taskDto.StartTimePlanned.TruncateToMilliseconds().LocalDateTime,
+      EndTimePlanned = taskDto.EndTimePlanned.TruncateToMilliseconds().LocalDateTime,
       Notes = taskDto.Notes,
       AggregateId = taskDto.AggregateId,
       AdditionalCosts = taskDto.AdditionalCosts,
