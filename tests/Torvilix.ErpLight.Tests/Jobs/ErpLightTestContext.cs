@@ -97,6 +97,13 @@ public abstract class ErpLightTestContext : BunitContext, IAsyncLifetime
         return api;
     }
 
+    /// <summary>MudBlazor's services (e.g. its KeyInterceptorService) can only be disposed asynchronously.</summary>
+    protected override void Dispose(bool disposing)
+    {
+        if (disposing)
+            DisposeAsync().AsTask().GetAwaiter().GetResult();
+    }
+
     /// <summary>The browser's address bar on the server's origin, as the served client has it.</summary>
     private sealed class BrowserNavigation : NavigationManager
     {

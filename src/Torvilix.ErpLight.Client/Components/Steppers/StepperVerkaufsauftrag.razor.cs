@@ -110,7 +110,7 @@ public sealed partial class StepperVerkaufsauftrag : ErpLightComponent, IDisposa
         await LoadSalesOrdersAndCustomers();
 
         _salesOrderPollingSubscription = Observable.Timer(TimeSpan.Zero, TimeSpan.FromSeconds(5))
-            .Subscribe(PollSyncState);
+            .Subscribe(x => InvokeAsync(() => PollSyncState(x)));
 
         await base.OnInitializedAsync();
     }

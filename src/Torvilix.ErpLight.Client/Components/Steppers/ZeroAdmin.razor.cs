@@ -51,7 +51,7 @@ public sealed class ZeroAdmin : ErpLightComponent, IDisposable
     protected override async Task OnInitializedAsync()
     {
 	    _salesOrderPollingSubscription = Observable.Timer(TimeSpan.Zero, TimeSpan.FromSeconds(5))
-	                                     .Subscribe(PollSyncState);
+	                                     .Subscribe(x => InvokeAsync(() => PollSyncState(x)));
 	    
 	    await base.OnInitializedAsync();
     }

@@ -52,7 +52,11 @@ namespace Torvilix.ErpLight.Client.Pages.Assembly
 
             _reloadTriggerSubscription = WebSocket.MessageStream
                 .OfType<NewImportDataMessage>()
-                .DoAsync(async _ => await LoadData())
+                .DoAsync(_ => InvokeAsync(async () =>
+                {
+                    await LoadData();
+                    StateHasChanged();
+                }))
                 .Subscribe();
 
             await base.OnInitializedAsync();
