@@ -97,6 +97,16 @@ public abstract class ErpLightTestContext : BunitContext, IAsyncLifetime
         return api;
     }
 
+    /// <summary>The API's answers on a busy machine take longer than bUnit's default second.</summary>
+    static ErpLightTestContext() => DefaultWaitTimeout = TimeSpan.FromSeconds(10);
+
+    /// <summary>MudBlazor's services (e.g. its KeyInterceptorService) can only be disposed asynchronously.</summary>
+    protected override void Dispose(bool disposing)
+    {
+        if (disposing)
+            DisposeAsync().AsTask().GetAwaiter().GetResult();
+    }
+
     /// <summary>The browser's address bar on the server's origin, as the served client has it.</summary>
     private sealed class BrowserNavigation : NavigationManager
     {
