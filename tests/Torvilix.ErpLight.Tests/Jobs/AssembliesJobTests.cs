@@ -12,7 +12,6 @@ namespace Torvilix.ErpLight.Tests.Jobs;
 
 public class AssembliesJobTests : ErpLightTestContext
 {
-    static AssembliesJobTests() => DefaultWaitTimeout = TimeSpan.FromSeconds(10);
 
     [Fact]
     public async Task Home_lists_archives_reimports_deletes_and_reloads_on_a_new_import()

@@ -8,7 +8,6 @@ namespace Torvilix.ErpLight.Tests.Jobs;
 
 public class EditJobTests : ErpLightTestContext
 {
-    static EditJobTests() => DefaultWaitTimeout = TimeSpan.FromSeconds(10);
 
     [Fact]
     public async Task Saving_an_edited_released_assembly_stores_it_and_its_export_dialog_exports_it()

@@ -4,6 +4,7 @@ using System.Text;
 using Blazored.LocalStorage;
 using Bunit;
 using ErpLightServer.Keycloak;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Hosting.Server;
@@ -53,6 +54,7 @@ public abstract class ErpLightTestContext : BunitContext, IAsyncLifetime
         Services.AddSingleton<AuthenticationStateProvider>(sp => sp.GetRequiredService<LocalStorageAuthenticationStateProvider>());
         Services.AddSingleton<IAuthenticationService>(sp => sp.GetRequiredService<LocalStorageAuthenticationStateProvider>());
         Services.AddAuthorizationCore();
+        Services.AddSingleton<IAuthorizationService, DefaultAuthorizationService>();
         Services.AddCascadingAuthenticationState();
         Services.AddSingleton(sp => new ApiService(new HttpClient(new AccessTokenHandler(sp.GetRequiredService<ILocalStorageService>()))
         {
@@ -96,6 +98,9 @@ public abstract class ErpLightTestContext : BunitContext, IAsyncLifetime
         api.DefaultRequestHeaders.Authorization = new("Bearer", JObject.Parse(await token.Content.ReadAsStringAsync())["access_token"]!.ToString());
         return api;
     }
+
+    /// <summary>The API's answers on a busy machine take longer than bUnit's default second.</summary>
+    static ErpLightTestContext() => DefaultWaitTimeout = TimeSpan.FromSeconds(10);
 
     /// <summary>MudBlazor's services (e.g. its KeyInterceptorService) can only be disposed asynchronously.</summary>
     protected override void Dispose(bool disposing)

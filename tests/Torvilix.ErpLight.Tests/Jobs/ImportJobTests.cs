@@ -11,7 +11,6 @@ namespace Torvilix.ErpLight.Tests.Jobs;
 
 public class ImportJobTests : ErpLightTestContext
 {
-    static ImportJobTests() => DefaultWaitTimeout = TimeSpan.FromSeconds(10);
 
     [Fact]
     public async Task Import_as_order_with_a_new_sales_order_creates_the_assembly_and_opens_its_edit_page()

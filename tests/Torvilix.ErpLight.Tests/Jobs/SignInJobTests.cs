@@ -43,7 +43,6 @@ public class SignInJobTests : ErpLightTestContext
     [Fact]
     public async Task A_page_refuses_a_user_without_role_editor()
     {
-        Services.AddSingleton<IAuthorizationService, DefaultAuthorizationService>();
         await SignIn("gast");
         Services.GetRequiredService<NavigationManager>().NavigateTo("/assemblies");
 

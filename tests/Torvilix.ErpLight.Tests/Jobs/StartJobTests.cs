@@ -10,12 +10,9 @@ namespace Torvilix.ErpLight.Tests.Jobs;
 
 public class StartJobTests : ErpLightTestContext
 {
-    static StartJobTests() => DefaultWaitTimeout = TimeSpan.FromSeconds(10);
-
     [Fact]
     public async Task Layout_shows_the_page_and_the_menu_and_keeps_the_dark_mode_across_a_reload()
     {
-        Services.AddSingleton<IAuthorizationService, DefaultAuthorizationService>();
         RenderFragment body = b => b.AddContent(0, "Seiteninhalt");
         var layout = Render<MainLayout>(p => p.Add(x => x.Body, body));
         Assert.Contains("Seiteninhalt", layout.Markup);
