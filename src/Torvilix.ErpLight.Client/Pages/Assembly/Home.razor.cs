@@ -52,7 +52,11 @@ namespace Torvilix.ErpLight.Client.Pages.Assembly
 
             _reloadTriggerSubscription = WebSocket.MessageStream
                 .OfType<NewImportDataMessage>()
-                .DoAsync(async _ => await LoadData())
+                .DoAsync(async _ =>
+                {
+                    await LoadData();
+                    await InvokeAsync(StateHasChanged);
+                })
                 .Subscribe();
 
             await base.OnInitializedAsync();
