@@ -292,7 +292,7 @@ public sealed partial class Store
         Record("ExportFinished", $"{label}-Export der Version {a.VersionIncrement} abgeschlossen.");
         ExportData[$"{a.Id}/{type}/{a.VersionIncrement}"] = JsonConvert.SerializeObject(
             new AssemblyContainerDto(a, Orders.Where(o => o.AssemblyId == a.Id).ToList(), Tasks.Where(t => t.AssemblyId == a.Id).ToList()),
-            Formatting.Indented, Settings);
+            Formatting.None, Settings);
         return StatusCodes.Status200OK;
     }
 }
