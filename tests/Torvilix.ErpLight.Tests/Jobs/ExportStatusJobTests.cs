@@ -22,6 +22,6 @@ public class ExportStatusJobTests : ErpLightTestContext
         Assert.Equal(["Konsole K-12", "Erp"], row.QuerySelectorAll("td").Take(2).Select(td => td.TextContent.Trim()));
         Assert.Contains("Abgeschlossen", row.TextContent);
         row.QuerySelector("button")!.Click();
-        dialogs.WaitForAssertion(() => Assert.Contains("\"OrderStatus\": \"Released\"", dialogs.Markup));
+        dialogs.WaitForAssertion(() => Assert.Contains("\"OrderStatus\":\"Released\"", dialogs.Markup));
     }
 }
