@@ -1,32 +1,27 @@
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
-using Blazored.LocalStorage;
 using Bunit;
 using ErpLightServer.Keycloak;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.WebUtilities;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.JSInterop;
-using MudBlazor.Services;
 using Newtonsoft.Json.Linq;
 using Torvilix.ErpLight.Client.Services;
-using Torvilix.ErpLight.Client.Services.Api;
 using Torvilix.ErpLight.Client.Services.Authentication;
 using Torvilix.ErpLight.Client.Services.Configuration;
-using Torvilix.ErpLight.Client.Services.WebSockets;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Torvilix.ErpLight.Tests.Jobs;
 
 /// <summary>
-/// A bUnit context whose services are registered as the client's Program.cs registers them, talking to the
+/// A bUnit context whose services are the client's own (AddErpLightClient, as Program.cs calls it), talking to the
 /// server stand-in that runs in this process on a loopback port with its seed data.
 /// </summary>
 public abstract class ErpLightTestContext : BunitContext, IAsyncLifetime
@@ -44,24 +39,10 @@ public abstract class ErpLightTestContext : BunitContext, IAsyncLifetime
         await SettingsProvider.Initialize(new Uri(BaseUrl));
 
         JSInterop.Mode = JSRuntimeMode.Loose;
-        Services.AddMudServices();
         Services.AddSingleton<NavigationManager>(new BrowserNavigation(BaseUrl));
         Services.AddSingleton<IJSRuntime>(_browserStorage);
-        Services.AddBlazoredLocalStorageAsSingleton();
-        Services.AddSingleton<BusyProvider>();
-        Services.AddSingleton<ThemeService>();
-        Services.AddSingleton<LocalStorageAuthenticationStateProvider>();
-        Services.AddSingleton<AuthenticationStateProvider>(sp => sp.GetRequiredService<LocalStorageAuthenticationStateProvider>());
-        Services.AddSingleton<IAuthenticationService>(sp => sp.GetRequiredService<LocalStorageAuthenticationStateProvider>());
-        Services.AddAuthorizationCore();
+        Services.AddErpLightClient();
         Services.AddSingleton<IAuthorizationService, DefaultAuthorizationService>();
-        Services.AddCascadingAuthenticationState();
-        Services.AddSingleton(sp => new ApiService(new HttpClient(new AccessTokenHandler(sp.GetRequiredService<ILocalStorageService>()))
-        {
-            BaseAddress = new Uri(SettingsProvider.ApiUrl)
-        }));
-        Services.AddSingleton<ApiWebSocketConnection>();
-        Services.AddSingleton<IWebSocket>(sp => sp.GetRequiredService<ApiWebSocketConnection>());
     }
 
     Task IAsyncLifetime.DisposeAsync() => _server.DisposeAsync().AsTask();
