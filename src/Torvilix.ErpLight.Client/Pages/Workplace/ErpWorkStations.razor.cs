@@ -66,6 +66,7 @@ public class ErpWorkStations : ErpLightComponent
         if (capacity != -1 && (capacity < 0.1 || capacity > 1))
         {
             Snackbar.Add("Wert ungültig, erlaubt: -1 und 0.1 bis 1", Severity.Error);
+            return;
         }
 
         context.SetCapacity(capacity);
