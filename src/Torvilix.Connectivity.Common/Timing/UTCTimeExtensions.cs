@@ -55,7 +55,7 @@ namespace Torvilix.Connectivity.Common.Timing
 
             // Convert to the target time zone so that the day start is taken in local time.
             DateTimeOffset zurichTime = time.ToDateTimeOffset(targetTimeZone);
-            return UTCTime.FromDateTimeOffset(new DateTimeOffset(zurichTime.Year, zurichTime.Month, zurichTime.Day, 0, 0, 0, zurichTime.Offset));
+            return UTCTime.FromDateTimeOffset(new DateTimeOffset(zurichTime.Year, zurichTime.Month, zurichTime.Day, 0, 0, 0, targetTimeZone.GetUtcOffset(zurichTime.Date)));
         }
 
         public static UTCTime? ToEndOfDay(this UTCTime? time, TimeZoneInfo targetTimeZone, bool milliseconds = false, bool microseconds = false)
@@ -64,7 +64,7 @@ namespace Torvilix.Connectivity.Common.Timing
                 return default;
 
             DateTimeOffset t = time.ToDateTimeOffset(targetTimeZone);
-            return UTCTime.FromDateTimeOffset(new DateTimeOffset(t.Year, t.Month, t.Day, 23, 59, 59, milliseconds ? 999 : 0, microseconds ? 999 : 0, t.Offset));
+            return UTCTime.FromDateTimeOffset(new DateTimeOffset(t.Year, t.Month, t.Day, 23, 59, 59, milliseconds ? 999 : 0, microseconds ? 999 : 0, targetTimeZone.GetUtcOffset(t.Date.AddDays(1).AddSeconds(-1))));
         }
         
         public static UTCTime? AddDays(this UTCTime? time, int days)
@@ -127,7 +127,7 @@ namespace Torvilix.Connectivity.Common.Timing
 
         public static bool OverlapsRange(this UTCTime start, UTCTime end, UTCTime rangeStart, UTCTime rangeEnd)
         {
-            return start <= rangeStart && end >= rangeEnd;
+            return start <= rangeEnd && end >= rangeStart;
         }
     }
 }

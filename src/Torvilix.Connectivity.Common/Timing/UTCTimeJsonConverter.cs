@@ -17,6 +17,11 @@ namespace Torvilix.Connectivity.Common.Timing
         public override UTCTime? ReadJson(JsonReader reader, Type objectType, UTCTime? existingValue,
             bool hasExistingValue, JsonSerializer serializer)
         {
+            if (reader.Value is DateTimeOffset offset)
+                return UTCTime.FromDateTimeOffset(offset);
+            if (reader.Value is DateTime dateTime)
+                return UTCTime.FromDateTime(dateTime);
+
             if (UTCTime.TryParse(reader.Value?.ToString(), DateTimeInfoConstants.SwissInfo, out var time))
             {
                 return time;

@@ -5,6 +5,7 @@ using Microsoft.JSInterop;
 using MudBlazor;
 using Newtonsoft.Json.Linq;
 using Torvilix.ErpLight.Client.Pages.Admin;
+using Torvilix.ErpLight.Client.Services;
 
 namespace Torvilix.ErpLight.Tests.Jobs;
 
@@ -35,6 +36,12 @@ public class AdminJobTests : ErpLightTestContext
         var api = await ServerApi();
         Assert.Contains(JArray.Parse(await api.GetStringAsync("resourcegroups")), g => (string)g["Name"]! == "Laserei");
         Assert.Equal("ZeroAdmin", (string)JObject.Parse(await api.GetStringAsync("tenantconfiguration"))["ImportType"]!);
+
+        bool? busy = null;
+        using var busyState = Services.GetRequiredService<BusyProvider>().BusyStream.Subscribe(b => busy = b);
+        cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("kein JSON", "kaputt.json"));
+        snackbars.WaitForAssertion(() => Assert.Contains("Unexpected character", snackbars.Markup));
+        Assert.False(busy);
     }
 
     private sealed class DownloadRecorder(IJSRuntime browser) : IJSRuntime

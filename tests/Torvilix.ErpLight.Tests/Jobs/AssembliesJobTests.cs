@@ -1,10 +1,15 @@
+using System.Collections.Concurrent;
 using System.Net;
+using System.Net.WebSockets;
+using System.Reflection;
 using System.Text;
 using AngleSharp.Dom;
 using Bunit;
+using ErpLightServer.Api;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using Torvilix.ErpLight.Client.Pages.Assembly;
+using Torvilix.ErpLight.Client.Services.Authentication;
 using Torvilix.ErpLight.Client.Services.WebSockets;
 using Torvilix.ErpLight.Dto;
 
@@ -49,5 +54,15 @@ public class AssembliesJobTests : ErpLightTestContext
         await api.PostAsync("imports", new StringContent(
             """{"type":"Wsi4","name":"Winkel W-3","assembly":{"partId":"W-3","name":"Winkel W-3","amount":1}}""", Encoding.UTF8, "application/json"));
         cut.WaitForAssertion(() => Assert.Contains("Winkel W-3", Table(0).TextContent));
+
+        var sockets = (ConcurrentDictionary<WebSocket, byte>)typeof(Sockets).GetField("_sockets", BindingFlags.NonPublic | BindingFlags.Instance)!
+            .GetValue(ServerServices.GetRequiredService<Sockets>())!;
+        var dropped = sockets.Keys.ToList();
+        dropped.ForEach(socket => socket.Abort());
+        await Services.GetRequiredService<IAuthenticationService>().StartLogIn();
+        Assert.True(SpinWait.SpinUntil(() => sockets.Keys.Any(socket => !dropped.Contains(socket)), TimeSpan.FromSeconds(10)));
+        await api.PostAsync("imports", new StringContent(
+            """{"type":"Wsi4","name":"Stütze S-9","assembly":{"partId":"S-9","name":"Stütze S-9","amount":1}}""", Encoding.UTF8, "application/json"));
+        cut.WaitForAssertion(() => Assert.Contains("Stütze S-9", Table(0).TextContent));
     }
 }

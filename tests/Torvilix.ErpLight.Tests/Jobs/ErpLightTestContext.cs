@@ -31,6 +31,8 @@ public abstract class ErpLightTestContext : BunitContext, IAsyncLifetime
 
     protected string BaseUrl { get; private set; } = string.Empty;
 
+    protected IServiceProvider ServerServices => _server.Services;
+
     public async Task InitializeAsync()
     {
         _server.UseKestrel(0);

@@ -1,10 +1,12 @@
 using AngleSharp.Dom;
 using Bunit;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
 using Newtonsoft.Json;
 using Torvilix.ErpLight.Client.Pages.Assembly;
+using Torvilix.ErpLight.Client.Services;
 using Torvilix.ErpLight.Dto;
 
 namespace Torvilix.ErpLight.Tests.Jobs;
@@ -58,6 +60,21 @@ public class ImportJobTests : ErpLightTestContext
         await PickNextMonthsFifteenth(unknown, popovers);
         await Click(unknown, "Weiter");
         unknown.WaitForAssertion(() => Assert.Contains("Der im Import angegebene Kunde mit Nummer [K-9999] existiert nicht", unknown.Markup));
+    }
+
+    [Fact]
+    public async Task A_lost_connection_on_the_way_to_the_check_does_not_leave_the_import_page_busy()
+    {
+        await SignIn();
+        var popovers = Render<MudPopoverProvider>();
+        var cut = Render<ZeroAdminImport>(p => p.Add(x => x.ImportId, "402"));
+        await PickNextMonthsFifteenth(cut, popovers);
+        bool? busy = null;
+        using var busyState = Services.GetRequiredService<BusyProvider>().BusyStream.Subscribe(b => busy = b);
+
+        await ServerServices.GetRequiredService<IServer>().StopAsync(CancellationToken.None);
+        await Click(cut, "Weiter");
+        Assert.True(SpinWait.SpinUntil(() => busy == false, TimeSpan.FromSeconds(10)));
     }
 
     private static Task Click(IRenderedComponent<IComponent> cut, string text)

@@ -1,4 +1,5 @@
 using System.Net;
+using Blazored.LocalStorage;
 using Bunit;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
@@ -30,6 +31,7 @@ public class SignInJobTests : ErpLightTestContext
         var navigation = Services.GetRequiredService<NavigationManager>();
 
         Render<Logout>().WaitForAssertion(() => Assert.Contains("keycloak/logout", navigation.Uri));
+        Assert.False(await Services.GetRequiredService<ILocalStorageService>().ContainKeyAsync("access_token"));
         using var api = new HttpClient { BaseAddress = new Uri(BaseUrl + "api/") };
         api.DefaultRequestHeaders.Authorization = new("Bearer", token);
         Assert.Equal(HttpStatusCode.Unauthorized, (await api.GetAsync("shiftplans")).StatusCode);

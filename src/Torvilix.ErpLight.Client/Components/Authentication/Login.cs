@@ -12,7 +12,8 @@ public sealed class Login : AuthenticationComponent
     {
         await AuthenticationService.StartLogIn();
 
-        if (ReturnUrl is not null && AuthenticationService.GetCurrentUser() is not null)
+        if (ReturnUrl is not null && AuthenticationService.GetCurrentUser() is not null &&
+            NavigationManager.ToAbsoluteUri(ReturnUrl).ToString().StartsWith(NavigationManager.BaseUri))
             NavigationManager.NavigateTo(ReturnUrl);
     }
 }

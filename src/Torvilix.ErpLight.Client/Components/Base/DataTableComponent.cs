@@ -49,9 +49,15 @@ public class DataTableComponent<TEditModel, TDomainModel> : ComponentBase
     protected override async Task OnInitializedAsync()
     {
         BusyProvider.IsBusy();
-        await LoadingTask();
-        await InvokeAsync(StateHasChanged);
-        BusyProvider.IsNotBusy();
+        try
+        {
+            await LoadingTask();
+            await InvokeAsync(StateHasChanged);
+        }
+        finally
+        {
+            BusyProvider.IsNotBusy();
+        }
         await base.OnInitializedAsync();
     }
 
@@ -91,19 +97,31 @@ public class DataTableComponent<TEditModel, TDomainModel> : ComponentBase
     private async Task CancelEdit()
     {
         BusyProvider.IsBusy();
-        await LoadingTask();
-        _editingItem = null;
-        BusyProvider.IsNotBusy();
+        try
+        {
+            await LoadingTask();
+            _editingItem = null;
+        }
+        finally
+        {
+            BusyProvider.IsNotBusy();
+        }
         await InvokeAsync(StateHasChanged);
     }
 
     private async Task DeleteItem(TEditModel item)
     {
         BusyProvider.IsBusy();
-        var dto = item.ToDto();
-        await OnDelete(dto);
-        await LoadingTask();
-        BusyProvider.IsNotBusy();
+        try
+        {
+            var dto = item.ToDto();
+            await OnDelete(dto);
+            await LoadingTask();
+        }
+        finally
+        {
+            BusyProvider.IsNotBusy();
+        }
         await InvokeAsync(StateHasChanged);
     }
 
@@ -111,12 +129,18 @@ public class DataTableComponent<TEditModel, TDomainModel> : ComponentBase
     {
         if (_editingItem == null) return;
         BusyProvider.IsBusy();
-        var dto = _editingItem.ToDto();
-        var task = _isNew ? OnAdd(dto) : OnUpdate(dto);
-        _editingItem = null;
-        await task;
-        await LoadingTask();
-        BusyProvider.IsNotBusy();
+        try
+        {
+            var dto = _editingItem.ToDto();
+            var task = _isNew ? OnAdd(dto) : OnUpdate(dto);
+            _editingItem = null;
+            await task;
+            await LoadingTask();
+        }
+        finally
+        {
+            BusyProvider.IsNotBusy();
+        }
         await InvokeAsync(StateHasChanged);
     }
 

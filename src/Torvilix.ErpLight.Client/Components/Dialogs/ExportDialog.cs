@@ -49,8 +49,8 @@ public sealed partial class ExportDialog : ErpLightComponent
         }
         else
         {
-            _erpButtonDisabled = false;
-            _camButtonDisabled = false;
+            _erpButtonDisabled = erpResult == ExportResult.Succeeded;
+            _camButtonDisabled = camResult == ExportResult.Succeeded;
             _doubleExportState = "Export gescheitert";
 
             Snackbar.Add($"Baugruppe konnte nicht ins ERP und CAM exportiert werden. Versuchen Sie es einzeln.", Severity.Error);

@@ -42,7 +42,7 @@ public partial class MessageDialog : ComponentBase
                     break;
                 case '}':
                     stringBuilder.AppendLine();
-                    indentation--;
+                    indentation = Math.Max(0, indentation - 1);
                     stringBuilder.Append(new string(' ', indentation * 4));
                     stringBuilder.Append(character);
                     break;

@@ -73,14 +73,20 @@ namespace Torvilix.ErpLight.Client.Components.Steppers
         private async Task LoadExistingInfo()
         {
             BusyProvider.IsBusy();
-            var request = new ExistingAssembliesRequest(
-                long.Parse(ImportId),
-                null,
-                OrderStatus.Import.ToString(), 
-                -1,
-                _selectedDeadline ?? DateTimeOffset.Now);
-            _existingAssemblies = await ApiService.GetExistingAssemblyInfo(request);
-            BusyProvider.IsNotBusy();
+            try
+            {
+                var request = new ExistingAssembliesRequest(
+                    long.Parse(ImportId),
+                    null,
+                    OrderStatus.Import.ToString(), 
+                    -1,
+                    _selectedDeadline ?? DateTimeOffset.Now);
+                _existingAssemblies = await ApiService.GetExistingAssemblyInfo(request);
+            }
+            finally
+            {
+                BusyProvider.IsNotBusy();
+            }
         }
 
         private async Task ExecuteImport(bool overwrite)

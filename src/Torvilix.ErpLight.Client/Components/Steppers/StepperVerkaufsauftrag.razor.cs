@@ -142,7 +142,7 @@ public sealed partial class StepperVerkaufsauftrag : ErpLightComponent, IDisposa
         FilterSalesOrderByCustomerAndOrderStatus();
     }
 
-    private async void PollSyncState(long _)
+    private async Task PollSyncState(long _)
     {
         _syncUpdate = await ApiService.GetSalesOrderSyncState();
 
@@ -190,17 +190,21 @@ public sealed partial class StepperVerkaufsauftrag : ErpLightComponent, IDisposa
         }
 
         BusyProvider.IsBusy();
-
-        if (newStepIndex == 2)
+        try
         {
-            await LoadExistingInfo();
+            if (newStepIndex == 2)
+            {
+                await LoadExistingInfo();
+            }
+
+            _lastStep = newStepIndex;
+
+            await _stepper.ActiveStepChanged.InvokeAsync();
         }
-
-        _lastStep = newStepIndex;
-
-        await _stepper.ActiveStepChanged.InvokeAsync();
-
-        BusyProvider.IsNotBusy();
+        finally
+        {
+            BusyProvider.IsNotBusy();
+        }
     }
 
     private void ResetView()

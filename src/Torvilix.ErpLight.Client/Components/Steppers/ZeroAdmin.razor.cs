@@ -64,7 +64,7 @@ public sealed class ZeroAdmin : ErpLightComponent, IDisposable
 	    _salesOrderPollingSubscription?.Dispose();
     }
 
-    private async void PollSyncState(long a)
+    private async Task PollSyncState(long a)
     {
 	    _syncUpdate = await ApiService.GetSalesOrderSyncState();
 
@@ -126,13 +126,18 @@ public sealed class ZeroAdmin : ErpLightComponent, IDisposable
 		    return;
 
 	    BusyProvider.IsBusy();
-	    
-	    if (newStepIndex == 1)
-		    await LoadComparisonInfo();
-	    _lastStep = newStepIndex;
+	    try
+	    {
+		    if (newStepIndex == 1)
+			    await LoadComparisonInfo();
+		    _lastStep = newStepIndex;
 
-	    await _stepper.ActiveStepChanged.InvokeAsync();
-	   BusyProvider.IsNotBusy();
+		    await _stepper.ActiveStepChanged.InvokeAsync();
+	    }
+	    finally
+	    {
+		    BusyProvider.IsNotBusy();
+	    }
     }
 
     private async Task ExistingInfoStepChanged(StepStatus status)

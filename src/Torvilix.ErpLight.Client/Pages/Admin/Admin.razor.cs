@@ -58,7 +58,7 @@ public partial class Admin : ErpLightComponent
 
 		try
 		{
-			var resultConfig = await ApiService.GetAdminConfigurationStream();
+			await using var resultConfig = await ApiService.GetAdminConfigurationStream();
 			using MemoryStream stream = new();
 			await resultConfig.CopyToAsync(stream);
 			stream.Position = 0;
@@ -191,23 +191,33 @@ public partial class Admin : ErpLightComponent
 			return;
 		}
 
-		using MemoryStream stream = new();
-		await file.OpenReadStream(MaxFileSize).CopyToAsync(stream);
-		stream.Position = 0;
-		using var reader = new StreamReader(stream);
-		var fileContent = await reader.ReadToEndAsync();
-
-		var metadata = JObject.Parse(fileContent)["Metadata"]?.ToObject<ConfigurationMetadataDto>();
-
-		if (metadata == null)
+		try
 		{
-			Snackbar.Add("Parsing von Metadaten fehlgeschlagen", Severity.Error);
-		}
-		else
-		{
-			_files.Add((file, metadata));
-		}
+			using MemoryStream stream = new();
+			await using var fileStream = file.OpenReadStream(MaxFileSize);
+			await fileStream.CopyToAsync(stream);
+			stream.Position = 0;
+			using var reader = new StreamReader(stream);
+			var fileContent = await reader.ReadToEndAsync();
 
-		BusyProvider.IsNotBusy();
+			var metadata = JObject.Parse(fileContent)["Metadata"]?.ToObject<ConfigurationMetadataDto>();
+
+			if (metadata == null)
+			{
+				Snackbar.Add("Parsing von Metadaten fehlgeschlagen", Severity.Error);
+			}
+			else
+			{
+				_files.Add((file, metadata));
+			}
+		}
+		catch (Exception ex)
+		{
+			Snackbar.Add(ex.Message, Severity.Error);
+		}
+		finally
+		{
+			BusyProvider.IsNotBusy();
+		}
 	}
 }

@@ -155,10 +155,10 @@ namespace Torvilix.ErpLight.Client.Pages.Assembly
 
             if (operation == AllOperations)
             {
-                return EditModel.Orders.SelectMany(order => order.Tasks).Count();
+                return EditModel.Orders.Where(order => !order.IsVirtual).SelectMany(order => order.Tasks).Count();
             }
 
-            return EditModel.Orders
+            return EditModel.Orders.Where(order => !order.IsVirtual)
                 .SelectMany(order => order.Tasks.Select(task => task.Operation?.Name ?? UnknownOperation))
                 .Count(name => name == operation);
         }
@@ -217,8 +217,6 @@ namespace Torvilix.ErpLight.Client.Pages.Assembly
                 return;
             }
 
-            EditModel.ResetDirty();
-
             var updateDto = EditModel.ToUpdateDto();
             var result = await ApiService.TryUpdateAssembly(updateDto);
 
@@ -228,6 +226,7 @@ namespace Torvilix.ErpLight.Client.Pages.Assembly
 
             if (result)
             {
+                EditModel.ResetDirty();
                 if (EditModel.OrderStatus is OrderStatus.Ready or OrderStatus.Released &&
                     (_tenantConfiguration?.ErpExportEnabled == true || _tenantConfiguration?.CamExportEnabled == true))
                 {
@@ -310,7 +309,7 @@ namespace Torvilix.ErpLight.Client.Pages.Assembly
         private static string GetRunTime(TaskEditModel task, int count)
         {
             var span = TimeSpan.FromSeconds(task.RunTime.TotalSeconds * count);
-            return span.ToString(@"h\:mm\:ss");
+            return $@"{(int)span.TotalHours}:{span:mm\:ss}";
         }
 
         private static string GetDetailsLink(string orderId) =>

@@ -43,8 +43,8 @@ public partial class Absences : ErpLightComponent
     private string GetAbsenceTime(Absence absence) =>
         absence.AllDay ? "Ganzer Tag" : $"{absence.Start.ToLocalTime():HH\\:mm} - {absence.End.ToLocalTime():HH\\:mm}";
 
-    private string GetAbsenceDate(Absence absence) => absence.Start.ToLocalTime().DayOfYear + absence.Start.ToLocalTime().Year ==
-                                                      absence.End.ToLocalTime().DayOfYear + absence.End.ToLocalTime().Year
+    private string GetAbsenceDate(Absence absence) => absence.Start.ToLocalTime().Date ==
+                                                      absence.End.ToLocalTime().Date
         ? $"{absence.Start.ToLocalTime():dd.MM.yyyy}"
         : $"{absence.Start.ToLocalTime():dd.MM.yyyy} - {absence.End.ToLocalTime():dd.MM.yyyy}";
 

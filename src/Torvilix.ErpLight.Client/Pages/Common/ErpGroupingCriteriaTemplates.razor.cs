@@ -90,7 +90,7 @@ public class ErpGroupingCriteriaTemplates : ErpLightComponent
             AddCell(row, context.Source);
             AddCell(row, context.Object);
             AddCell(row, context.ProcessType);
-            AddCell(row, context.Weight);
+            AddCell(row, TranslateWeight(context.Weight));
         }));
         builder.AddAttribute(14, "RowEditingTemplate", (RenderFragment<GroupingCriteriaTemplateEditModel>)(context => row =>
         {

@@ -66,6 +66,9 @@ public partial class ErpWorkerPriority : ErpLightComponent
             success = await ApiService.TryUpdateWorkerSkillResMap(edit.ToDto());
         }
 
+        if (!success)
+            await LoadData();
+
         string msg;
         Severity severity;
         if (!success)

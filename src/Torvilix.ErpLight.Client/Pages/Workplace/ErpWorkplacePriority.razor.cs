@@ -73,6 +73,9 @@ public class ErpWorkplacePriority : ErpLightComponent
             isSuccess = await ApiService.TryUpdateWorkplaceSkillResMap(model.ToDto());
         }
 
+        if (!isSuccess)
+            await LoadData();
+
         (string text, Severity severity) = isSuccess
             ? ($"Arbeitsplatz {dropItem.Item.Model.ResourceName} Priorität {parsed} für {dropItem.Item.Model.SkillName} zugewiesen",
                 Severity.Success)

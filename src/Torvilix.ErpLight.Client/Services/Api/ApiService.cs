@@ -182,17 +182,18 @@ public sealed class ApiService
 
     internal async Task<bool> TrySetAdminConfiguration(IBrowserFile file, long maxSize)
     {
-        var stream = new MemoryStream();
+        using var stream = new MemoryStream();
 
-        await file.OpenReadStream(maxSize).CopyToAsync(stream);
+        await using var fileStream = file.OpenReadStream(maxSize);
+        await fileStream.CopyToAsync(stream);
         stream.Position = 0;
 
-        var content = new StreamContent(stream)
+        using var content = new StreamContent(stream)
         {
             Headers = { ContentType = new MediaTypeHeaderValue("application/json") }
         };
 
-        var response = await _apiClient.PostAsync("admin/configuration", content);
+        using var response = await _apiClient.PostAsync("admin/configuration", content);
 
         return response.IsSuccessStatusCode;
     }

@@ -95,6 +95,7 @@ internal sealed class LocalStorageAuthenticationStateProvider(ILocalStorageServi
 
         await localStorageService.SetItemAsStringAsync("verifier", codeVerifier);
         await localStorageService.SetItemAsStringAsync("challenge", codeChallenge);
+        await localStorageService.SetItemAsStringAsync("state", uri.ToString());
 
         string loginUrl = AuthenticationHelper.BuildAuthenticationRequestUri(
             keyCloakSettings.BaseAddress,
@@ -130,6 +131,12 @@ internal sealed class LocalStorageAuthenticationStateProvider(ILocalStorageServi
             if (string.IsNullOrEmpty(codeVerifier))
             {
                 logger.LogError("failed to load code verifier from local storage");
+                return;
+            }
+
+            if (state.ToString() != await localStorageService.GetItemAsStringAsync("state"))
+            {
+                logger.LogError("login state was not issued by this client");
                 return;
             }
 
@@ -189,6 +196,10 @@ internal sealed class LocalStorageAuthenticationStateProvider(ILocalStorageServi
         await localStorageService.RemoveItemAsync("userinfo");
         await localStorageService.RemoveItemAsync("verifier");
         await localStorageService.RemoveItemAsync("challenge");
+        await localStorageService.RemoveItemAsync("state");
+        await localStorageService.RemoveItemAsync("access_token");
+        await localStorageService.RemoveItemAsync("access_token_stored_at");
+        await localStorageService.RemoveItemAsync("expires_at");
 
         KeyCloakSettings? keyCloakSettings = SettingsProvider.KeyCloakSettings;
 

@@ -13,7 +13,7 @@ public static class SettingsProvider
 
     public static async Task Initialize(Uri hostEnvironment)
     {
-        HttpClient temporaryClient = new HttpClient { BaseAddress = hostEnvironment };
+        using HttpClient temporaryClient = new HttpClient { BaseAddress = hostEnvironment };
         ClientConfiguration? clientConfiguration = await temporaryClient.GetFromJsonAsync<ClientConfiguration>("internal/configuration");
         if (clientConfiguration == null)
         {

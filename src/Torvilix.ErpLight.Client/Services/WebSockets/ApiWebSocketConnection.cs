@@ -57,7 +57,7 @@ public sealed class ApiWebSocketConnection : IWebSocket, IDisposable
         string url = $"{SettingsProvider.WebSocketUrl}/{user.UserInfo?.Tenant.FirstOrDefault()}";
         _logger.LogInformation("Try to connect to web socket {url}", url);
 
-        ClientWebSocket webSocket = new ClientWebSocket();
+        using ClientWebSocket webSocket = new ClientWebSocket();
 
         try
         {
@@ -74,37 +74,46 @@ public sealed class ApiWebSocketConnection : IWebSocket, IDisposable
         _connected = true;
 
         ArraySegment<byte> receiveBuffer = new ArraySegment<byte>(new byte[2048]);
-        while (!cancellation.IsCancellationRequested)
+        try
         {
-            using MemoryStream readStream = new MemoryStream();
-
-            WebSocketReceiveResult res;
-            while (true)
+            while (!cancellation.IsCancellationRequested)
             {
-                res = await webSocket.ReceiveAsync(receiveBuffer, cancellation);
-                readStream.Write(receiveBuffer.Array!, receiveBuffer.Offset, res.Count);
+                using MemoryStream readStream = new MemoryStream();
 
-                if (res.EndOfMessage)
+                WebSocketReceiveResult res;
+                while (true)
+                {
+                    res = await webSocket.ReceiveAsync(receiveBuffer, cancellation);
+                    readStream.Write(receiveBuffer.Array!, receiveBuffer.Offset, res.Count);
+
+                    if (res.EndOfMessage)
+                    {
+                        break;
+                    }
+                }
+
+                readStream.Seek(0, SeekOrigin.Begin);
+                string body = Encoding.UTF8.GetString(readStream.ToArray());
+
+                if (!string.IsNullOrEmpty(body))
+                {
+                    WebSocketMessage message = JsonConvert.DeserializeObject<WebSocketMessage>(body, _serializerSettings)!;
+                    _messages.OnNext(message);
+                }
+
+                if (res.MessageType == WebSocketMessageType.Close)
                 {
                     break;
                 }
             }
-
-            readStream.Seek(0, SeekOrigin.Begin);
-            string body = Encoding.UTF8.GetString(readStream.ToArray());
-
-            if (!string.IsNullOrEmpty(body))
-            {
-                WebSocketMessage message = JsonConvert.DeserializeObject<WebSocketMessage>(body, _serializerSettings)!;
-                _messages.OnNext(message);
-            }
-
-            if (res.MessageType == WebSocketMessageType.Close)
-            {
-                break;
-            }
         }
-
-        _connected = false;
+        catch (Exception e)
+        {
+            _logger.LogError(e, "web socket connection lost");
+        }
+        finally
+        {
+            _connected = false;
+        }
     }
 }
