@@ -38,14 +38,14 @@ public class EditJobTests : ErpLightTestContext
         await SignIn();
         var apiService = Services.GetRequiredService<ApiService>();
         var tasks = (await apiService.GetTasksByAssemblyId(1000)).ToList();
-        var order = (await apiService.GetOrdersByAssemblyId(1000)).ToList();
+        var orders = (await apiService.GetOrdersByAssemblyId(1000)).ToList();
         tasks[0] = tasks[0] with { RunTime = TimeSpan.FromHours(7) };
-        Assert.True(await apiService.TryUpdateAssembly(new AssemblyUpdateDto(await apiService.GetAssemblyById(1000), order, tasks)));
+        Assert.True(await apiService.TryUpdateAssembly(new AssemblyUpdateDto(await apiService.GetAssemblyById(1000), orders, tasks)));
         var snackbars = Render<MudSnackbarProvider>();
         Render<MudPopoverProvider>();
         var cut = Render<AssemblyEdit>(p => p.Add(x => x.AssemblyId, "1000"));
 
-        cut.WaitForAssertion(() => Assert.Contains($"{7 * order.Single(o => o.Id == tasks[0].OrderId).Amount}:00:00", cut.Markup));
+        cut.WaitForAssertion(() => Assert.Contains($"{7 * orders.Single(o => o.Id == tasks[0].OrderId).Amount}:00:00", cut.Markup));
         cut.FindComponents<MudTextField<string>>().First(f => f.Instance.Label == "Notizen").Find("textarea").Change("Eilauftrag");
         Assert.True(await apiService.TryDeleteAssembly(1000));
         await cut.InvokeAsync(() => cut.FindAll("button").First(b => b.TextContent.Contains("Speichern")).Click());
