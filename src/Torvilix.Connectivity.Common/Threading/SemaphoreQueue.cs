@@ -38,9 +38,9 @@ namespace Torvilix.Connectivity.Common.Threading
 
             _semaphore.WaitAsync().ContinueWith(t =>
             {
-                if (_queue.TryDequeue(out TaskCompletionSource<bool>? tcs2))
+                if (_queue.TryDequeue(out TaskCompletionSource<bool>? popped))
                 {
-                    tcs2?.SetResult(true);
+                    popped?.SetResult(true);
                 }
             });
 

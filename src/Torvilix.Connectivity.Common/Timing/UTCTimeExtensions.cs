@@ -54,8 +54,8 @@ namespace Torvilix.Connectivity.Common.Timing
                 return default;
 
             // Convert to the target time zone so that the day start is taken in local time.
-            DateTimeOffset zurichTime = time.ToDateTimeOffset(targetTimeZone);
-            return UTCTime.FromDateTimeOffset(new DateTimeOffset(zurichTime.Year, zurichTime.Month, zurichTime.Day, 0, 0, 0, targetTimeZone.GetUtcOffset(zurichTime.Date)));
+            DateTimeOffset localTime = time.ToDateTimeOffset(targetTimeZone);
+            return UTCTime.FromDateTimeOffset(new DateTimeOffset(localTime.Year, localTime.Month, localTime.Day, 0, 0, 0, targetTimeZone.GetUtcOffset(localTime.Date)));
         }
 
         public static UTCTime? ToEndOfDay(this UTCTime? time, TimeZoneInfo targetTimeZone, bool milliseconds = false, bool microseconds = false)

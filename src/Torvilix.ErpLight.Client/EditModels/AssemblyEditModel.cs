@@ -153,15 +153,15 @@ public sealed class AssemblyEditModel : IDisposable
 
     public void SubscribeDirty()
     {
-        var statusSubscriptions = Orders.SelectMany(o => o.Tasks)
+        var taskSubscriptions = Orders.SelectMany(o => o.Tasks)
             .Select(t => t.DirtyStream.Subscribe(SetDirty));
 
-        var orderStatusSubscriptions = Orders.Select(o => o.DirtyStream.Subscribe(SetDirty));
+        var orderSubscriptions = Orders.Select(o => o.DirtyStream.Subscribe(SetDirty));
 
         var thisSubscription = _dirtySubject.Subscribe(SetDirty);
 
-        _subscriptionManager.AddSubscriptions(statusSubscriptions);
-        _subscriptionManager.AddSubscriptions(orderStatusSubscriptions);
+        _subscriptionManager.AddSubscriptions(taskSubscriptions);
+        _subscriptionManager.AddSubscriptions(orderSubscriptions);
         _subscriptionManager.AddSubscriptions(thisSubscription);
     }
 

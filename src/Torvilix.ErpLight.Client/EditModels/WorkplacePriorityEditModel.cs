@@ -14,15 +14,15 @@ public class WorkplacePriorityEditModel : EditModelBase<SkillResourceMapDto>
     public string ResourceName { get; init; }
     public string SkillName { get; init; }
 
-    public static WorkplacePriorityEditModel FromDto(SkillResourceMapDto worker) =>
+    public static WorkplacePriorityEditModel FromDto(SkillResourceMapDto skillResourceMap) =>
         new WorkplacePriorityEditModel()
         {
-            Id = worker.Id,
-            SkillId = worker.SkillId,
-            ResourceId = worker.ResourceId,
-            Priority = worker.Priority,
-            ResourceName = worker.ResourceName,
-            SkillName = worker.SkillName
+            Id = skillResourceMap.Id,
+            SkillId = skillResourceMap.SkillId,
+            ResourceId = skillResourceMap.ResourceId,
+            Priority = skillResourceMap.Priority,
+            ResourceName = skillResourceMap.ResourceName,
+            SkillName = skillResourceMap.SkillName
         };
 
     public override SkillResourceMapDto ToDto() =>

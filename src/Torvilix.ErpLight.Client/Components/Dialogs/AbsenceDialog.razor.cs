@@ -24,7 +24,7 @@ namespace Torvilix.ErpLight.Client.Components.Dialogs
 
         [Parameter]
         [EditorRequired]
-        public required List<WorkStationDto> WorkerStationDtos { get; set; }
+        public required List<WorkStationDto> WorkStationDtos { get; set; }
 
         [Parameter]
         [EditorRequired]
@@ -58,8 +58,8 @@ namespace Torvilix.ErpLight.Client.Components.Dialogs
             {
                 time = Model.Start.Value.LocalDateTime;
             }
-            var newTime = new DateTime(newDate.Value.Year, newDate.Value.Month, newDate.Value.Day, time.Hour, time.Minute, time.Second);
-            Model.Start = new DateTimeOffset(newTime, TimeZoneInfo.Local.GetUtcOffset(newTime));
+            var newDateTime = new DateTime(newDate.Value.Year, newDate.Value.Month, newDate.Value.Day, time.Hour, time.Minute, time.Second);
+            Model.Start = new DateTimeOffset(newDateTime, TimeZoneInfo.Local.GetUtcOffset(newDateTime));
         }
 
         private void OnStartTimeChanged(TimeSpan? newTime)
@@ -78,8 +78,8 @@ namespace Torvilix.ErpLight.Client.Components.Dialogs
             {
                 time = Model.End.Value.LocalDateTime;
             }
-            var newTime = new DateTime(newDate.Value.Year, newDate.Value.Month, newDate.Value.Day, time.Hour, time.Minute, time.Second);
-            Model.End = new DateTimeOffset(newTime, TimeZoneInfo.Local.GetUtcOffset(newTime));
+            var newDateTime = new DateTime(newDate.Value.Year, newDate.Value.Month, newDate.Value.Day, time.Hour, time.Minute, time.Second);
+            Model.End = new DateTimeOffset(newDateTime, TimeZoneInfo.Local.GetUtcOffset(newDateTime));
         }
 
         private void OnEndTimeChanged(TimeSpan? newTime)
@@ -95,14 +95,14 @@ namespace Torvilix.ErpLight.Client.Components.Dialogs
             Dialog.Cancel();
         }
 
-        private string MultiSelectionTextFunc(List<string> workStationIds)
+        private string MultiSelectionTextFunc(List<string> resourceIds)
         {
             return string.Join(", ",
-                workStationIds
+                resourceIds
                     .Select(long.Parse)
                     .Select((id) =>
                     {
-                        var station = WorkerStationDtos.FirstOrDefault(w => w.Id == id);
+                        var station = WorkStationDtos.FirstOrDefault(w => w.Id == id);
                         if (station is not null) return station.Name;
                         var worker = WorkerDtos.FirstOrDefault(w => w.Id == id);
                         if (worker is not null) return $"{worker.FirstName} {worker.LastName}";

@@ -379,7 +379,7 @@ public sealed partial class StepperVerkaufsauftrag : ErpLightComponent, IDisposa
                 );
             }
 
-            (long? importId, List<ApiErrorMessage> errors) = await ApiService.ExecuteImport(
+            (long? assemblyId, List<ApiErrorMessage> errors) = await ApiService.ExecuteImport(
                 long.Parse(ImportId),
                 salesOrder!,
                 Status,
@@ -387,7 +387,7 @@ public sealed partial class StepperVerkaufsauftrag : ErpLightComponent, IDisposa
                 overwrite
             );
 
-            if (importId == null)
+            if (assemblyId == null)
             {
                 foreach (var error in errors)
                 {
@@ -404,7 +404,7 @@ public sealed partial class StepperVerkaufsauftrag : ErpLightComponent, IDisposa
                 return;
             }
 
-            NavigationManager.NavigateTo(Routes.AssemblyEditWithDirtyFlag(importId.Value), replace: false, forceLoad: false);
+            NavigationManager.NavigateTo(Routes.AssemblyEditWithDirtyFlag(assemblyId.Value), replace: false, forceLoad: false);
         }
         finally
         {

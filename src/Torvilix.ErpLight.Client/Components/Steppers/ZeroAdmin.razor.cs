@@ -64,7 +64,7 @@ public sealed class ZeroAdmin : ErpLightComponent, IDisposable
 	    _salesOrderPollingSubscription?.Dispose();
     }
 
-    private async Task PollSyncState(long a)
+    private async Task PollSyncState(long _)
     {
 	    _syncUpdate = await ApiService.GetSalesOrderSyncState();
 

@@ -39,12 +39,12 @@ namespace Torvilix.ErpLight.Client.Pages.Assembly
         private List<WorkStationDto> _workStations = new List<WorkStationDto>();
         private List<HumanSkillDto> _humanSkills = new List<HumanSkillDto>();
         private List<MachineSkillDto> _machineSkills = new List<MachineSkillDto>();
-        private List<string> _resourceGroupsWithAll = new List<string>();
+        private List<string> _operationsWithAll = new List<string>();
         private bool _validForm;
         private bool _showOrderMetadata = true;
         private TenantConfigurationDto? _tenantConfiguration;
         private MudForm _form;
-        private string _selectedResourceGroup = string.Empty;
+        private string _selectedOperation = string.Empty;
         private AssemblyEditModel? _editModel;
 
         [Parameter]
@@ -56,7 +56,7 @@ namespace Torvilix.ErpLight.Client.Pages.Assembly
         private IEnumerable<OrderImageDto> Images =>
             EditModel?.Orders.FirstOrDefault(o => o.IsAssembly)?.Images ?? [];
 
-        private IEnumerable<string> AvailableResourceGroups
+        private IEnumerable<string> AvailableOperations
         {
             get
             {
@@ -125,8 +125,8 @@ namespace Torvilix.ErpLight.Client.Pages.Assembly
                 salesOrders, customers,
                 ForceDirtyOnLoad ?? false);
 
-            _resourceGroupsWithAll = [AllOperations, .. AvailableResourceGroups];
-            _selectedResourceGroup = _resourceGroupsWithAll.FirstOrDefault() ?? string.Empty;
+            _operationsWithAll = [AllOperations, .. AvailableOperations];
+            _selectedOperation = _operationsWithAll.FirstOrDefault() ?? string.Empty;
 
             await base.OnInitializedAsync();
         }
@@ -146,7 +146,7 @@ namespace Torvilix.ErpLight.Client.Pages.Assembly
 
         public void Dispose() => EditModel?.Dispose();
 
-        private int GetOrderCount(string operation)
+        private int GetTaskCount(string operation)
         {
             if (EditModel == null)
             {
@@ -170,7 +170,7 @@ namespace Torvilix.ErpLight.Client.Pages.Assembly
                 return new List<OrderEditModel>();
             }
 
-            var filteredOrders = _selectedResourceGroup switch
+            var filteredOrders = _selectedOperation switch
             {
                 AllOperations =>
                     EditModel.Orders.Where(order => !order.IsVirtual).ToList(),
@@ -181,7 +181,7 @@ namespace Torvilix.ErpLight.Client.Pages.Assembly
 
                 _ =>
                     EditModel.Orders.Where(order => !order.IsVirtual)
-                        .Where(order => order.Tasks.Any(task => task.Operation?.Name == _selectedResourceGroup))
+                        .Where(order => order.Tasks.Any(task => task.Operation?.Name == _selectedOperation))
                         .ToList(),
             };
 
@@ -195,7 +195,7 @@ namespace Torvilix.ErpLight.Client.Pages.Assembly
                 return new List<TaskEditModel>();
             }
 
-            var filteredTasks = _selectedResourceGroup switch
+            var filteredTasks = _selectedOperation switch
             {
                 AllOperations =>
                     order.Tasks,
@@ -204,7 +204,7 @@ namespace Torvilix.ErpLight.Client.Pages.Assembly
                     order.Tasks.Where(task => task.Operation == null).ToList(),
 
                 _ =>
-                    order.Tasks.Where(task => task.Operation?.Name == _selectedResourceGroup).ToList(),
+                    order.Tasks.Where(task => task.Operation?.Name == _selectedOperation).ToList(),
             };
 
             return filteredTasks;
@@ -297,8 +297,8 @@ namespace Torvilix.ErpLight.Client.Pages.Assembly
             }
         }
 
-        private static string FormatCurrency(double? val)
-            => val == null ? string.Empty : $"{val:0.00} CHF";
+        private static string FormatCurrency(double? amount)
+            => amount == null ? string.Empty : $"{amount:0.00} CHF";
 
         private static string GetSetupTime(TaskEditModel task)
         {

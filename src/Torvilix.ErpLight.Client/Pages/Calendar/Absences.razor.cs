@@ -211,7 +211,7 @@ public partial class Absences : ErpLightComponent
         var options = new DialogOptions { CloseButton = true, CloseOnEscapeKey = true, BackdropClick = false };
 
         var parameters = new DialogParameters<AbsenceDialog>
-            { { x => x.Model, _model }, { x => x.WorkerDtos, _workers }, { x => x.WorkerStationDtos, _workStations } };
+            { { x => x.Model, _model }, { x => x.WorkerDtos, _workers }, { x => x.WorkStationDtos, _workStations } };
 
         var dialog = await DialogService.ShowAsync<AbsenceDialog>("Absenz Editieren", parameters, options);
         var result = await dialog.Result;

@@ -62,7 +62,7 @@ namespace Torvilix.ErpLight.Client.Pages.Calendar
             return $"{shift.ShiftStart:hh\\:mm} - {shift.ShiftEnd:hh\\:mm}";
         }
 
-        private string GetValidUntilString(ShiftPlanDto shift)
+        private string GetValidityString(ShiftPlanDto shift)
         {
             return $"{shift.ValidFrom:dd.MM.yyyy} - {shift.ValidUntil:dd.MM.yyyy}";
         }
@@ -108,10 +108,10 @@ namespace Torvilix.ErpLight.Client.Pages.Calendar
                 { x => x.Model, _model }
             };
 
-            var dialog = await (await DialogService.ShowAsync<ShiftPlanDialog>("Schichtplan Editieren", parameters,
+            var result = await (await DialogService.ShowAsync<ShiftPlanDialog>("Schichtplan Editieren", parameters,
                 options)).Result;
 
-            var shiftPlanDto = (ShiftPlanDto?)dialog?.Data;
+            var shiftPlanDto = (ShiftPlanDto?)result?.Data;
             if (shiftPlanDto == null)
                 return;
 
@@ -294,7 +294,7 @@ namespace Torvilix.ErpLight.Client.Pages.Calendar
             builder.CloseComponent();
 
             builder.OpenComponent<PropertyColumn<ShiftPlanDto, string>>(63);
-            builder.AddComponentParameter(64, "Property", (Expression<Func<ShiftPlanDto, string>>)(shift => GetValidUntilString(shift)));
+            builder.AddComponentParameter(64, "Property", (Expression<Func<ShiftPlanDto, string>>)(shift => GetValidityString(shift)));
             builder.AddComponentParameter(65, "Title", "Gültigkeitsdauer");
             builder.AddComponentParameter(66, "Sortable", (bool?)true);
             builder.AddComponentParameter(67, "Filterable", (bool?)false);

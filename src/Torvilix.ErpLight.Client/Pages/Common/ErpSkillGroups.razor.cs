@@ -54,8 +54,8 @@ public partial class ErpSkillGroups : ErpLightComponent
         Snackbar.Add(text, severity);
     }
 
-    private string GroupingCriteriaMultiSelect(List<string> groupingCriteriaTemplates)
-        => groupingCriteriaTemplates
+    private string GroupingCriteriaMultiSelect(List<string> groupingCriteriaTemplateIds)
+        => groupingCriteriaTemplateIds
                         .Select(long.Parse)
                         .MultiSelectionTextFunc(x => _groupingCriteriaTemplates.FirstOrDefault(y => y.Id == x)?.Name);
 }

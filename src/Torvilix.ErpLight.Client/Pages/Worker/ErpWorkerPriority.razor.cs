@@ -53,14 +53,14 @@ public partial class ErpWorkerPriority : ErpLightComponent
     /// <summary>
     /// Updates local list and server when drop occurred
     /// </summary>
-    private async Task ItemUpdated(MudItemDropInfo<DropItem> dropItem)
+    private async Task ItemUpdated(MudItemDropInfo<DropItem> dropInfo)
     {
         bool success = false;
-        WorkerPriorityEditModel? edit = dropItem.Item?.Model;
-        dropItem.Item!.Selector = dropItem.DropzoneIdentifier;
+        WorkerPriorityEditModel? edit = dropInfo.Item?.Model;
+        dropInfo.Item!.Selector = dropInfo.DropzoneIdentifier;
         
         int parsed = -100;
-        if (edit is not null && int.TryParse(dropItem.DropzoneIdentifier.Split("__").LastOrDefault(), out parsed))
+        if (edit is not null && int.TryParse(dropInfo.DropzoneIdentifier.Split("__").LastOrDefault(), out parsed))
         {
             edit.Priority = parsed;
             success = await ApiService.TryUpdateWorkerSkillResMap(edit.ToDto());
@@ -73,12 +73,12 @@ public partial class ErpWorkerPriority : ErpLightComponent
         Severity severity;
         if (!success)
         {
-            msg = $"Zuweisung Mitarbeiter {dropItem.Item.Model!.ResourceName} Priorität {parsed} für {dropItem.Item.Model!.SkillName} fehlgeschlagen";
+            msg = $"Zuweisung Mitarbeiter {dropInfo.Item.Model!.ResourceName} Priorität {parsed} für {dropInfo.Item.Model!.SkillName} fehlgeschlagen";
             severity = Severity.Error;
         }
         else
         {
-            msg = $"Mitarbeiter {dropItem.Item.Model!.ResourceName} Priorität {parsed} für {dropItem.Item.Model!.SkillName} zugewiesen";
+            msg = $"Mitarbeiter {dropInfo.Item.Model!.ResourceName} Priorität {parsed} für {dropInfo.Item.Model!.SkillName} zugewiesen";
             severity = Severity.Success;
         }
         Snackbar.Add(msg, severity);
@@ -94,8 +94,8 @@ public partial class ErpWorkerPriority : ErpLightComponent
     
     private async Task LoadData()
     {
-        var toLoad = await ApiService.GetWorkerSkillResourceMaps();
-        _workerPriorities = [.. toLoad.Select(WorkerPriorityEditModel.FromDto)];
+        var skillResourceMaps = await ApiService.GetWorkerSkillResourceMaps();
+        _workerPriorities = [.. skillResourceMaps.Select(WorkerPriorityEditModel.FromDto)];
         await InvokeAsync(StateHasChanged);
     }
 }

@@ -26,13 +26,13 @@ public class ErpWorkStations : ErpLightComponent
 
     private async Task LoadData()
     {
-        var wpData = await ApiService.GetWorkStations();
+        var workStations = await ApiService.GetWorkStations();
         var shiftPlans = await ApiService.GetShiftPlans();
         var machineSkills = await ApiService.GetMachineSkills();
         var resourceGroups = await ApiService.GetResourceGroups();
 
         var myWorkStations = new List<WorkStationEditModel>();
-        myWorkStations.AddRange(wpData.OrderBy(x => x.Name).Select(WorkStationEditModel.FromDto));
+        myWorkStations.AddRange(workStations.OrderBy(x => x.Name).Select(WorkStationEditModel.FromDto));
         _workStations = myWorkStations;
 
         var myShiftPlans = new List<ShiftPlanDto>();

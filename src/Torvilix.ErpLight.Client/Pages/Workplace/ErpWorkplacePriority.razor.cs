@@ -59,15 +59,15 @@ public class ErpWorkplacePriority : ErpLightComponent
         await base.OnAfterRenderAsync(firstRender);
     }
 
-    private async Task ItemUpdated(MudItemDropInfo<DropItem> dropItem)
+    private async Task ItemUpdated(MudItemDropInfo<DropItem> dropInfo)
     {
         var isSuccess = false;
-        var model = dropItem.Item?.Model;
-        dropItem.Item.Selector = dropItem.DropzoneIdentifier;
+        var model = dropInfo.Item?.Model;
+        dropInfo.Item.Selector = dropInfo.DropzoneIdentifier;
 
         var parsed = -100;
         if (model is not null
-            && int.TryParse(dropItem.DropzoneIdentifier.Split("__").LastOrDefault(), out parsed))
+            && int.TryParse(dropInfo.DropzoneIdentifier.Split("__").LastOrDefault(), out parsed))
         {
             model.Priority = parsed;
             isSuccess = await ApiService.TryUpdateWorkplaceSkillResMap(model.ToDto());
@@ -77,9 +77,9 @@ public class ErpWorkplacePriority : ErpLightComponent
             await LoadData();
 
         (string text, Severity severity) = isSuccess
-            ? ($"Arbeitsplatz {dropItem.Item.Model.ResourceName} Priorität {parsed} für {dropItem.Item.Model.SkillName} zugewiesen",
+            ? ($"Arbeitsplatz {dropInfo.Item.Model.ResourceName} Priorität {parsed} für {dropInfo.Item.Model.SkillName} zugewiesen",
                 Severity.Success)
-            : ($"Zuweisung Arbeitsplatz {dropItem.Item.Model.ResourceName} Priorität {parsed} für {dropItem.Item.Model.SkillName} fehlgeschlagen",
+            : ($"Zuweisung Arbeitsplatz {dropInfo.Item.Model.ResourceName} Priorität {parsed} für {dropInfo.Item.Model.SkillName} fehlgeschlagen",
                 Severity.Error);
 
         Snackbar.Add(text, severity);

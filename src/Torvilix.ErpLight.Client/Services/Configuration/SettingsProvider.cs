@@ -11,9 +11,9 @@ public static class SettingsProvider
     public static string WebSocketUrl { get; private set; }
     public static string OptimizerUrl { get; private set; }
 
-    public static async Task Initialize(Uri hostEnvironment)
+    public static async Task Initialize(Uri baseAddress)
     {
-        using HttpClient temporaryClient = new HttpClient { BaseAddress = hostEnvironment };
+        using HttpClient temporaryClient = new HttpClient { BaseAddress = baseAddress };
         ClientConfiguration? clientConfiguration = await temporaryClient.GetFromJsonAsync<ClientConfiguration>("internal/configuration");
         if (clientConfiguration == null)
         {
