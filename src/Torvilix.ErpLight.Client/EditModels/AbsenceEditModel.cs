@@ -37,10 +37,7 @@ namespace Torvilix.ErpLight.Client.EditModels
                 throw new Exception("invalid data");
             }
 
-            var start = Start.Value;
-            var end = End.Value;
-
-            return new ResourceAbsenceDto(Id, Description, start, end, AllDay, ResourceIds.ToList());
+            return new ResourceAbsenceDto(Id, Description, Start.Value, End.Value, AllDay, ResourceIds.ToList());
         }
 
         public PublicHolidayDto ToPublicHolidayDto()
@@ -52,10 +49,7 @@ namespace Torvilix.ErpLight.Client.EditModels
                 throw new Exception("invalid data");
             }
 
-            var start = Start.Value;
-            var end = End.Value;
-
-            return new PublicHolidayDto(Id, Description, start, end, AllDay);
+            return new PublicHolidayDto(Id, Description, Start.Value, End.Value, AllDay);
         }
 
         public static AbsenceEditModel FromDto(ResourceAbsenceDto absence)

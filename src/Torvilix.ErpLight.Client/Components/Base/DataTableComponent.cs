@@ -82,8 +82,7 @@ public class DataTableComponent<TEditModel, TDomainModel> : ComponentBase
         _newItem = new TEditModel();
         _isNew = true;
 
-        var temp = EditModels.Append(_newItem!).ToList();
-        EditModels = temp;
+        EditModels = EditModels.Append(_newItem!).ToList();
 
         StateHasChanged();
     }
@@ -157,7 +156,7 @@ public class DataTableComponent<TEditModel, TDomainModel> : ComponentBase
             card.CloseComponent();
 
             card.OpenComponent<MudTable<TEditModel>>(9);
-            card.AddComponentParameter(10, "Items", (IEnumerable<TEditModel>)EditModels);
+            card.AddComponentParameter(10, "Items", EditModels);
             card.AddComponentParameter(11, "Class", "erp-edit-table");
             card.AddComponentParameter(12, "EditTrigger", TableEditTrigger.EditButton);
             card.AddComponentParameter(13, "EditButtonPosition", TableEditButtonPosition.End);

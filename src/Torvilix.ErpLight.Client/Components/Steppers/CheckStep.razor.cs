@@ -81,7 +81,7 @@ public sealed class CheckStep : ErpLightComponent
 
         builder.OpenComponent<MudDataGrid<AssemblyDto>>(4);
         builder.AddComponentParameter(5, "MultiSelection", false);
-        builder.AddComponentParameter(6, "Items", (IEnumerable<AssemblyDto>)assemblies.ToList());
+        builder.AddComponentParameter(6, "Items", assemblies.ToList());
         builder.AddComponentParameter(7, "SortMode", SortMode.Multiple);
         builder.AddComponentParameter(8, "Filterable", false);
         builder.AddComponentParameter(9, "Hideable", false);
@@ -109,8 +109,8 @@ public sealed class CheckStep : ErpLightComponent
         builder.OpenComponent<PropertyColumn<AssemblyDto, string>>(0);
         builder.AddComponentParameter(1, "Property", property);
         builder.AddComponentParameter(2, "Title", title);
-        builder.AddComponentParameter(3, "Sortable", (bool?)true);
-        builder.AddComponentParameter(4, "Filterable", (bool?)false);
+        builder.AddComponentParameter(3, "Sortable", true);
+        builder.AddComponentParameter(4, "Filterable", false);
         if (initialDirection.HasValue)
         {
             builder.AddComponentParameter(5, "InitialDirection", initialDirection.Value);

@@ -274,7 +274,7 @@ public sealed class ZeroAdmin : ErpLightComponent, IDisposable
     {
 	    builder.OpenComponent<MudStack>(0);
 	    builder.AddComponentParameter(1, "Row", true);
-	    builder.AddComponentParameter(2, "AlignItems", (AlignItems?)AlignItems.Center);
+	    builder.AddComponentParameter(2, "AlignItems", AlignItems.Center);
 	    builder.AddComponentParameter(3, "ChildContent", (RenderFragment)BuildSyncBar);
 	    builder.CloseComponent();
 
@@ -364,7 +364,7 @@ public sealed class ZeroAdmin : ErpLightComponent, IDisposable
 
 		    stack.OpenComponent<MudDataGrid<AssemblyDto>>(3);
 		    stack.AddComponentParameter(4, "MultiSelection", false);
-		    stack.AddComponentParameter(5, "Items", (IEnumerable<AssemblyDto>?)_existingAssemblies?.TempImport ?? Array.Empty<AssemblyDto>());
+		    stack.AddComponentParameter(5, "Items", _existingAssemblies?.TempImport ?? Array.Empty<AssemblyDto>());
 		    stack.AddComponentParameter(6, "SortMode", SortMode.Multiple);
 		    stack.AddComponentParameter(7, "Filterable", false);
 		    stack.AddComponentParameter(8, "Hideable", false);
@@ -404,8 +404,8 @@ public sealed class ZeroAdmin : ErpLightComponent, IDisposable
 	    builder.OpenComponent<PropertyColumn<AssemblyDto, string>>(0);
 	    builder.AddComponentParameter(1, "Property", property);
 	    builder.AddComponentParameter(2, "Title", title);
-	    builder.AddComponentParameter(3, "Sortable", (bool?)false);
-	    builder.AddComponentParameter(4, "Filterable", (bool?)false);
+	    builder.AddComponentParameter(3, "Sortable", false);
+	    builder.AddComponentParameter(4, "Filterable", false);
 	    builder.CloseComponent();
 	    builder.CloseRegion();
     }

@@ -88,7 +88,7 @@ public class Import : ErpLightComponent
         {
             builder.OpenComponent<MudStack>(12);
             builder.AddComponentParameter(13, "Spacing", 6);
-            builder.AddComponentParameter(14, "Justify", (Justify?)Justify.SpaceAround);
+            builder.AddComponentParameter(14, "Justify", Justify.SpaceAround);
             builder.AddAttribute(15, "ChildContent", (RenderFragment)RenderStatusChoice);
             builder.CloseComponent();
         }

@@ -229,7 +229,7 @@ namespace Torvilix.ErpLight.Client.Pages.Calendar
 
                 stackBuilder.OpenComponent<MudDataGrid<ShiftPlanDto>>(16);
                 stackBuilder.AddComponentParameter(17, "MultiSelection", false);
-                stackBuilder.AddComponentParameter(18, "Items", (IEnumerable<ShiftPlanDto>)_shiftPlans);
+                stackBuilder.AddComponentParameter(18, "Items", _shiftPlans);
                 stackBuilder.AddComponentParameter(19, "SortMode", SortMode.Multiple);
                 stackBuilder.AddComponentParameter(20, "Filterable", false);
                 stackBuilder.AddComponentParameter(21, "QuickFilter", new Func<ShiftPlanDto, bool>(ShiftFilter));
@@ -273,31 +273,31 @@ namespace Torvilix.ErpLight.Client.Pages.Calendar
             builder.OpenComponent<PropertyColumn<ShiftPlanDto, string>>(43);
             builder.AddComponentParameter(44, "Property", (Expression<Func<ShiftPlanDto, string>>)(shift => shift.Name));
             builder.AddComponentParameter(45, "Title", "Name");
-            builder.AddComponentParameter(46, "Sortable", (bool?)true);
-            builder.AddComponentParameter(47, "Filterable", (bool?)false);
+            builder.AddComponentParameter(46, "Sortable", true);
+            builder.AddComponentParameter(47, "Filterable", false);
             builder.AddComponentParameter(48, "CellStyle", "font-weight:bold");
             builder.CloseComponent();
 
             builder.OpenComponent<PropertyColumn<ShiftPlanDto, string>>(50);
             builder.AddComponentParameter(51, "Property", (Expression<Func<ShiftPlanDto, string>>)(shift => DisplayDays(shift)));
             builder.AddComponentParameter(52, "Title", "Wochentage");
-            builder.AddComponentParameter(53, "Sortable", (bool?)true);
-            builder.AddComponentParameter(54, "Filterable", (bool?)false);
+            builder.AddComponentParameter(53, "Sortable", true);
+            builder.AddComponentParameter(54, "Filterable", false);
             builder.CloseComponent();
 
             builder.OpenComponent<PropertyColumn<ShiftPlanDto, string>>(56);
             builder.AddComponentParameter(57, "Property", (Expression<Func<ShiftPlanDto, string>>)(shift => GetStartToEndString(shift)));
             builder.AddComponentParameter(58, "Title", "Dauer");
-            builder.AddComponentParameter(59, "Sortable", (bool?)true);
-            builder.AddComponentParameter(60, "Filterable", (bool?)false);
+            builder.AddComponentParameter(59, "Sortable", true);
+            builder.AddComponentParameter(60, "Filterable", false);
             builder.AddComponentParameter(61, "SortBy", new Func<ShiftPlanDto, object>(shift => shift.ShiftStart));
             builder.CloseComponent();
 
             builder.OpenComponent<PropertyColumn<ShiftPlanDto, string>>(63);
             builder.AddComponentParameter(64, "Property", (Expression<Func<ShiftPlanDto, string>>)(shift => GetValidityString(shift)));
             builder.AddComponentParameter(65, "Title", "Gültigkeitsdauer");
-            builder.AddComponentParameter(66, "Sortable", (bool?)true);
-            builder.AddComponentParameter(67, "Filterable", (bool?)false);
+            builder.AddComponentParameter(66, "Sortable", true);
+            builder.AddComponentParameter(67, "Filterable", false);
             builder.AddComponentParameter(68, "SortBy", new Func<ShiftPlanDto, object>(shift => shift.ValidFrom));
             builder.CloseComponent();
 

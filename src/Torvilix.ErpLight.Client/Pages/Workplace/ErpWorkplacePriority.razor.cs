@@ -164,7 +164,7 @@ public class ErpWorkplacePriority : ErpLightComponent
     private RenderFragment RenderDropContainer(IGrouping<string, WorkplacePriorityEditModel> skillGroup) => builder =>
     {
         builder.OpenComponent<MudDropContainer<DropItem>>(0);
-        builder.AddComponentParameter(1, "Items", (IEnumerable<DropItem>)Items);
+        builder.AddComponentParameter(1, "Items", Items);
         builder.AddComponentParameter(2, "ItemsSelector",
             new Func<DropItem, string, bool>((item, dropzone) => item.Selector == dropzone));
         builder.AddComponentParameter(3, "ItemDropped",
