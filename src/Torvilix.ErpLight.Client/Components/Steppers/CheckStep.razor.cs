@@ -12,7 +12,7 @@ namespace Torvilix.ErpLight.Client.Components.Steppers;
 
 public sealed class CheckStep : ErpLightComponent
 {
-    private const string WarningIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M1 21h22L12 2 1 21zm12-3h-2v-2h2v2zm0-4h-2v-4h2v4z\"/>";
+    private const string WarningIcon = Icons.Material.Filled.Warning;
 
     [Parameter, EditorRequired]
     public ExistingAssembliesInfoDto? ExistingAssemblies { get; set; }

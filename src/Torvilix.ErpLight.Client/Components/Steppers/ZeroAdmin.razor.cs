@@ -27,8 +27,8 @@ public sealed class ZeroAdmin : ErpLightComponent, IDisposable
 	private const int ImportParseError = 1;
 	private const int CustomerDoesNotExist = 2;
 
-    private const string CalendarIcon = "<g><rect fill=\"none\" height=\"24\" width=\"24\"/></g><g><path d=\"M19,4h-1V2h-2v2H8V2H6v2H5C3.89,4,3.01,4.9,3.01,6L3,20c0,1.1,0.89,2,2,2h14c1.1,0,2-0.9,2-2V6C21,4.9,20.1,4,19,4z M19,20 H5V10h14V20z M9,14H7v-2h2V14z M13,14h-2v-2h2V14z M17,14h-2v-2h2V14z M9,18H7v-2h2V18z M13,18h-2v-2h2V18z M17,18h-2v-2h2V18z\"/></g>";
-    private const string CheckIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M9 16.17L4.83 12l-1.42 1.41L9 19 21 7l-1.41-1.41z\"/>";
+    private const string CalendarIcon = Icons.Material.Filled.CalendarMonth;
+    private const string CheckIcon = Icons.Material.Filled.Check;
 
     [Parameter]
     [EditorRequired]

@@ -23,11 +23,9 @@ namespace Torvilix.ErpLight.Client.Pages.Assembly
         private const string UnknownOperation = "Unbekannt";
         private const string AllOperations = "Alle";
 
-        private const string EmptyNotesIcon =
-            "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M16 4H4c-1.1 0-2 .9-2 2v12.01c0 1.1.9 1.99 2 1.99h16c1.1 0 2-.9 2-2v-8l-6-6zM4 18.01V6h11v5h5v7.01H4z\"/>";
+        private const string EmptyNotesIcon = Icons.Material.Outlined.Note;
 
-        private const string NotesIcon =
-            "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M22 10l-6-6H4c-1.1 0-2 .9-2 2v12.01c0 1.1.9 1.99 2 1.99l16-.01c1.1 0 2-.89 2-1.99v-8zm-7-4.5l5.5 5.5H15V5.5z\"/>";
+        private const string NotesIcon = Icons.Material.Filled.Note;
 
         private const string AddAuxWorkerIcon =
             "<svg xmlns=\"http://www.w3.org/2000/svg\" viewBox=\"0 0 24 24\"><path d=\"M19 17V19H7V17S7 13 13 13 19 17 19 17M16 8A3 3 0 1 0 13 11A3 3 0 0 0 16 8M19.2 13.06A5.6 5.6 0 0 1 21 17V19H24V17S24 13.55 19.2 13.06M18 5A2.91 2.91 0 0 0 17.11 5.14A5 5 0 0 1 17.11 10.86A2.91 2.91 0 0 0 18 11A3 3 0 0 0 18 5M8 10H5V7H3V10H0V12H3V15H5V12H8Z\" /></svg>";
